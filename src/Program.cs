@@ -24,18 +24,18 @@ namespace SettingsIE
         private static void SetCustomLevelSettings()
         {
           
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Automatically_prompt_for_ActiveX_controls", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Run_scripts_on_ActiveX_controls_that_are_marked_as_safe", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Run_ActiveX_controls_and_plug_ins", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Run_scripts_on_ActiveX_controls_that_are_not_marked_as_safe", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Behavior_of_binary_and_script", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Allow_previously_unused_ActiveX_controls_to_run_without_prompt", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Allow_Scriptlets", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Download_unsigned_ActiveX_controls", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Download_signed_ActiveX_controls", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "ActiveX_plugins_Download_signed_ActiveX_controls", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "Miscellaneous_Access_data_sources_across_domains", (int)Values.Enable));
-            Console.WriteLine(SetCustomLevelSetting(2, "Miscellaneous_Include_the_path_to_the_local_directory_when_uploading_files_to_the_server", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Automatically_prompt_for_ActiveX_controls", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Run_scripts_on_ActiveX_controls_that_are_marked_as_safe", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Run_ActiveX_controls_and_plug_ins", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Run_scripts_on_ActiveX_controls_that_are_not_marked_as_safe", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Behavior_of_binary_and_script", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Allow_previously_unused_ActiveX_controls_to_run_without_prompt", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Allow_Scriptlets", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Download_unsigned_ActiveX_controls", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Download_signed_ActiveX_controls", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "ActiveX_plugins_Download_signed_ActiveX_controls", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "Miscellaneous_Access_data_sources_across_domains", (int)Values.Enable));
+            Console.WriteLine(SetCustomLevelSetting(TRUSTED_SITES_ZONE, "Miscellaneous_Include_the_path_to_the_local_directory_when_uploading_files_to_the_server", (int)Values.Enable));
 
         }
 
